@@ -403,6 +403,49 @@ namespace OpenGLCanvas3DLib
 			}
 			return result2;
 		}
+		/// <summary>
+		/// The frame: the scene overlays under the scene projection with the depth test on, then the
+		/// screen overlays on top under the screen projection, in pixels with Y down as the mouse
+		/// events give them.
+		/// </summary>
+		protected override void RenderScene(Size canvasSize)
+		{
+			if (this.m_centerOrigin && !this.m_lockOrigin)
+			{
+				this.Origin = new PointF3D(this.m_bb.X + this.m_bb.SizeX * 0.5f, this.m_bb.Y + this.m_bb.SizeY * 0.5f, this.m_bb.Z + this.m_bb.SizeZ * 0.5f);
+			}
+			// A 45 degree view across the narrower side; at DefaultZoom (1.5 diagonals away) the
+			// box's bounding sphere is inside it. The orthographic view shows the same extent at
+			// the origin's depth.
+			float aspect = (float)canvasSize.Width / Math.Max(canvasSize.Height, 1);
+			double halfHeight = Math.Tan(Math.PI / 8.0) / Math.Min(aspect, 1f);
+			float far = (Math.Abs(this.m_zoom) + this.m_defaultZoom) * 10f;
+			if (this.m_ortho)
+			{
+				float top = (float)(halfHeight * this.m_zoom);
+				this.m_sceneProjectionMatrix.LoadOrthographic(-top * aspect, top * aspect, -top, top, -far, far);
+			}
+			else
+			{
+				this.m_sceneProjectionMatrix.LoadPerspective((float)(Math.Atan(halfHeight) * 360.0 / Math.PI), aspect, far / 10000f, far);
+			}
+			GLRenderingService3D renderingService = this.RenderingService;
+			renderingService.SetViewMatrices(this.m_sceneProjectionMatrix, this.m_translationMatrix);
+			this.m_sceneProjectionMatrix.ApplyToGL();
+			renderingService.SetInvariantRenderingParams(this.m_ortho, this.m_origin, canvasSize.Height);
+			renderingService.EnableDepthTest();
+			foreach (GLSceneOverlayBase current in this.m_sceneOverlays)
+			{
+				current.Render();
+			}
+			renderingService.DisableDepthTest();
+			this.m_screenProjectionMatrix.LoadOrthographic(0f, canvasSize.Width, canvasSize.Height, 0f, -1f, 1f);
+			this.m_screenProjectionMatrix.ApplyToGL();
+			foreach (GLScreenOverlayBase current2 in this.m_screenOverlays)
+			{
+				current2.Render();
+			}
+		}
 		private void SetRotationParams(float rotationX, float rotationY)
 		{
 			this.m_rotationX = rotationX;
