@@ -60,6 +60,47 @@ namespace OpenGLCanvas3DLib.Tests
 			get { return this.m_probe.Frame; }
 		}
 
+		/// <summary>
+		/// Where a point of the scene lands in window pixels, Y down, under the last frame's view.
+		/// </summary>
+		public Point Px(float x, float y, float z = 0f)
+		{
+			PointF3D ndc = this.Canvas.RenderingService.TransformPointToNDC(new PointF3D(x, y, z));
+			return new Point((int)((ndc.X + 1f) * 0.5f * Size), (int)((1f - ndc.Y) * 0.5f * Size));
+		}
+
+		/// <summary>
+		/// A texture of one row of colours, made on the context's thread; height 0 makes a 1D one.
+		/// </summary>
+		public uint Texture(int height, params Color[] colors)
+		{
+			uint texture = 0;
+			this.Canvas.RenderingService.GLRC.RunBlocking(() =>
+			{
+				uint target = height == 0 ? 0x0DE0u : 0x0DE1u;
+				glGenTextures(1, out texture);
+				glBindTexture(target, texture);
+				glTexParameteri(target, 0x2801, 0x2600);
+				glTexParameteri(target, 0x2800, 0x2600);
+				int[] data = Array.ConvertAll(colors, c => c.ToArgb());
+				if (height == 0)
+				{
+					glTexImage1D(target, 0, 0x1908, colors.Length, 0, 0x80E1, 0x1401, data);
+				}
+				else
+				{
+					glTexImage2D(target, 0, 0x1908, colors.Length, height, 0, 0x80E1, 0x1401, data);
+				}
+			});
+			return texture;
+		}
+
+		[DllImport("libGL.so.1")] private static extern void glGenTextures(int n, out uint texture);
+		[DllImport("libGL.so.1")] private static extern void glBindTexture(uint target, uint texture);
+		[DllImport("libGL.so.1")] private static extern void glTexParameteri(uint target, uint pname, int param);
+		[DllImport("libGL.so.1")] private static extern void glTexImage1D(uint target, int level, int internalFormat, int width, int border, uint format, uint type, int[] data);
+		[DllImport("libGL.so.1")] private static extern void glTexImage2D(uint target, int level, int internalFormat, int width, int height, int border, uint format, uint type, int[] data);
+
 		public void Dispose()
 		{
 			this.Form.Dispose();
@@ -171,6 +212,27 @@ namespace OpenGLCanvas3DLib.Tests
 				}
 			}
 			return count;
+		}
+
+		public bool SameAs(Frame other)
+		{
+			return System.Linq.Enumerable.SequenceEqual(this.m_data, other.m_data);
+		}
+
+		/// <summary>
+		/// How many separate runs of columns (or rows) of the area hold a pixel near the colour.
+		/// </summary>
+		public int Runs(Color color, Rectangle area, bool columns)
+		{
+			int runs = 0;
+			bool inside = false;
+			for (int i = 0; i < (columns ? area.Width : area.Height); i++)
+			{
+				bool hit = this.Count(color, columns ? new Rectangle(area.X + i, area.Y, 1, area.Height) : new Rectangle(area.X, area.Y + i, area.Width, 1)) > 0;
+				runs += hit && !inside ? 1 : 0;
+				inside = hit;
+			}
+			return runs;
 		}
 
 		public int Count(Color color)
