@@ -179,6 +179,52 @@ namespace OpenGLCanvas3DLib.Tests
 			}
 		}
 
+		[Fact]
+		public void RunBlockingRunsOnTheContextsThreadAndRethrowsToTheCaller()
+		{
+			using (var host = new CanvasHost())
+			{
+				ManagedRenderingContext context = host.Canvas.RenderingService.GLRC;
+				System.Threading.Thread ranOn = null;
+				Exception caught = null;
+				var worker = new System.Threading.Thread(() =>
+				{
+					context.RunBlocking(() => ranOn = System.Threading.Thread.CurrentThread);
+					try
+					{
+						context.RunBlocking(() => throw new FormatException("on the context's thread"));
+					}
+					catch (Exception e)
+					{
+						caught = e;
+					}
+				});
+				worker.Start();
+				while (worker.IsAlive)
+				{
+					Application.DoEvents();
+				}
+				Assert.Same(System.Threading.Thread.CurrentThread, ranOn);
+				Assert.IsType<FormatException>(caught);
+			}
+		}
+
+		[Fact]
+		public void ShaderThatDoesNotCompileThrowsWithGLsLog()
+		{
+			using (var host = new CanvasHost())
+			{
+				var error = Assert.Throws<OpenGLCanvasException>(() => host.Canvas.RenderingService.GLRC.RunBlocking(() =>
+				{
+					using (var shader = new ManagedShader())
+					{
+						shader.RecompileShader("#version 120\nvoid main() { gl_Position = undefinedName; }", "void main() { }");
+					}
+				}));
+				Assert.Contains("undefinedName", error.Message);
+			}
+		}
+
 		private sealed class Marker : GLComponentBase
 		{
 			public int Drawn;
