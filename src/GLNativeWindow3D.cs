@@ -419,7 +419,7 @@ namespace OpenGLCanvas3DLib
 			// the origin's depth.
 			float aspect = (float)canvasSize.Width / Math.Max(canvasSize.Height, 1);
 			double halfHeight = Math.Tan(Math.PI / 8.0) / Math.Min(aspect, 1f);
-			float far = (Math.Abs(this.m_zoom) + this.m_defaultZoom) * 10f;
+			float far = Math.Max(Math.Abs(this.m_zoom) + this.m_defaultZoom, 1f) * 10f;
 			if (this.m_ortho)
 			{
 				float top = (float)(halfHeight * this.m_zoom);

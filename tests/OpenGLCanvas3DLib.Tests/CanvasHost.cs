@@ -17,6 +17,7 @@ namespace OpenGLCanvas3DLib.Tests
 	internal sealed class CanvasHost : IDisposable
 	{
 		public const int Size = 200;
+		public static readonly RectangleF3D Cube = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
 		public readonly Form Form = new Form();
 		public readonly Canvas Canvas = new Canvas();
 		private readonly PixelProbe m_probe;

@@ -10,7 +10,6 @@ namespace OpenGLCanvas3DLib.Tests
 {
 	public class CanvasTests
 	{
-		private static readonly RectangleF3D Cube = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
 
 		[Fact]
 		public void ShownCanvasClearsToBackgroundAndDrawsSceneOverlayWhereItProjects()
@@ -23,7 +22,7 @@ namespace OpenGLCanvas3DLib.Tests
 			{
 				host.Canvas.BackgroundColor = Color.Blue;
 				// A quad in the upper right quarter of the box, seen straight on.
-				host.Add(s => s.RenderZAlignedOrthoQuad(new PointF3D(0.5f, 0.5f, 0f), 0.5f, 0.5f, Color.Red, false), Cube);
+				host.Add(s => s.RenderZAlignedOrthoQuad(new PointF3D(0.5f, 0.5f, 0f), 0.5f, 0.5f, Color.Red, false), CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 				Frame frame = host.Render();
 				Assert.Equal(Color.Blue.ToArgb(), frame[5, 5].ToArgb());
@@ -64,7 +63,7 @@ namespace OpenGLCanvas3DLib.Tests
 				host.Render();
 				Assert.Equal(new PointF3D(1f, 2f, 3f), host.Canvas.Origin);
 				host.Canvas.LockOrigin = true;
-				host.Canvas.BoundingBox = Cube;
+				host.Canvas.BoundingBox = CanvasHost.Cube;
 				host.Render();
 				Assert.Equal(new PointF3D(1f, 2f, 3f), host.Canvas.Origin);
 			}
@@ -124,7 +123,7 @@ namespace OpenGLCanvas3DLib.Tests
 		{
 			using (var host = new CanvasHost())
 			{
-				host.Add(null, Cube);
+				host.Add(null, CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 				host.Render();
 				GLRenderingService3D service = host.Canvas.RenderingService;
@@ -243,7 +242,7 @@ namespace OpenGLCanvas3DLib.Tests
 		{
 			var host = new CanvasHost();
 			var marker = new Marker();
-			var overlay = new SceneOverlay(host.Canvas, s => marker.Render(s), Cube, true);
+			var overlay = new SceneOverlay(host.Canvas, s => marker.Render(s), CanvasHost.Cube, true);
 			host.Canvas.RegisterOverlay(overlay);
 			host.Canvas.ResetView(0f, 0f);
 			host.Render();

@@ -8,12 +8,11 @@ namespace OpenGLCanvas3DLib.Tests
 {
 	public class GeometryTests
 	{
-		private static readonly RectangleF3D Cube = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
 
 		private static CanvasHost Host(Action<GLRenderingService3D> draw, float xAngle = 0f, float yAngle = 0f)
 		{
 			var host = new CanvasHost();
-			host.Add(draw, Cube);
+			host.Add(draw, CanvasHost.Cube);
 			host.Canvas.ResetView(xAngle, yAngle);
 			return host;
 		}
@@ -121,7 +120,7 @@ namespace OpenGLCanvas3DLib.Tests
 		[Fact]
 		public void GridsDrawCutsPlusOneDashedLinesAndCanOmitThoseNearZero()
 		{
-			var box = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
+			var box = CanvasHost.Cube;
 			var corner = new PointF3D(-1f, -1f, -1f);
 			// For each grid: the view along its normal, then its first and its second set of cuts
 			// alone, and whether that set shows as columns on screen.

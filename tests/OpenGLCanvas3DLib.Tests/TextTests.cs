@@ -8,7 +8,6 @@ namespace OpenGLCanvas3DLib.Tests
 {
 	public class TextTests
 	{
-		private static readonly RectangleF3D Cube = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
 		private static readonly Font Font = new Font(FontFamily.GenericSansSerif, 12f);
 
 		/// <summary>
@@ -39,7 +38,7 @@ namespace OpenGLCanvas3DLib.Tests
 			Action<GLRenderingService3D> draw = null;
 			using (var host = new CanvasHost())
 			{
-				host.Add(s => draw(s), Cube);
+				host.Add(s => draw(s), CanvasHost.Cube);
 				host.Canvas.BackgroundColor = Color.Blue;
 				host.Canvas.ResetView(0f, 0f);
 				var point = new PointF3D(0f, 0f, 0f);
@@ -85,7 +84,7 @@ namespace OpenGLCanvas3DLib.Tests
 			Action<GLRenderingService3D> draw = null;
 			using (var host = new CanvasHost())
 			{
-				host.Add(s => draw(s), Cube);
+				host.Add(s => draw(s), CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 				host.Canvas.Zoom = host.Canvas.DefaultZoom / 4f;
 				var start = new PointF3D(-0.5f, 0f, 0f);

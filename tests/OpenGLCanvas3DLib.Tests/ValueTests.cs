@@ -8,7 +8,6 @@ namespace OpenGLCanvas3DLib.Tests
 {
 	public class ValueTests
 	{
-		private static readonly RectangleF3D Cube = new RectangleF3D(-1f, -1f, -1f, 2f, 2f, 2f);
 		private static readonly Color Clear = Color.FromArgb(0, Color.Yellow);
 		// Two quads, left and right of the centre, each with texture coordinates over its whole face.
 		private static readonly float[] Quads = { -0.9f, -0.4f, 0f, -0.1f, -0.4f, 0f, -0.9f, 0.4f, 0f, -0.1f, 0.4f, 0f, 0.1f, -0.4f, 0f, 0.9f, -0.4f, 0f, 0.1f, 0.4f, 0f, 0.9f, 0.4f, 0f };
@@ -36,7 +35,7 @@ namespace OpenGLCanvas3DLib.Tests
 					s.SetColorScaleMinMax(0f, max);
 					s.RenderValuedPointCloud(new[] { -0.8f, 0.7f, 0f, -0.4f, 0.7f, 0f, 0f, 0.7f, 0f, 0.4f, 0.7f, 0f }, new[] { 0.5f, 1.5f, 2.5f, 3.5f }, 6f);
 					s.RenderValuedTriangles(Quads, new[] { 2.5f, 2.5f, 2.5f, 2.5f, 3.5f, 3.5f, 3.5f, 3.5f }, new uint[] { 0, 1, 2, 4, 5, 6 }, force, mesh);
-				}, Cube);
+				}, CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 				Frame frame = host.Render();
 				Assert.Equal(Color.Red.ToArgb(), At(host, frame, -0.8f, 0.7f).ToArgb());
@@ -73,7 +72,7 @@ namespace OpenGLCanvas3DLib.Tests
 				uint scale = host.Texture(0, Color.Red, Color.Lime);
 				var values = new[] { 0.5f, 0.5f, 0.5f, 0.5f, 1.5f, 1.5f, 1.5f, 1.5f };
 				Action<GLRenderingService3D> draw = s => s.RenderTexturedTriangles(Quads, TexCoords, new[] { Left, new uint[0], Right }, new[] { halves, lime, blue });
-				host.Add(s => draw(s), Cube);
+				host.Add(s => draw(s), CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 
 				Frame frame = host.Render();
@@ -112,7 +111,7 @@ namespace OpenGLCanvas3DLib.Tests
 		{
 			using (var host = new CanvasHost())
 			{
-				host.Add(s => s.RenderZAlignedOrthoQuad(new PointF3D(-0.5f, -0.5f, 0f), 1f, 1f, Color.Red, false), Cube);
+				host.Add(s => s.RenderZAlignedOrthoQuad(new PointF3D(-0.5f, -0.5f, 0f), 1f, 1f, Color.Red, false), CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
 				// Set from another thread: the context's own thread applies it.
 				var worker = new System.Threading.Thread(() => host.Canvas.RenderingService.InvertColors = true);
