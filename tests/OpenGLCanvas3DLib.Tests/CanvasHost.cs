@@ -32,7 +32,6 @@ namespace OpenGLCanvas3DLib.Tests
 			this.Form.Controls.Add(this.Canvas);
 			this.Canvas.InitGL();
 			this.m_probe = new PixelProbe(this.Canvas);
-			this.Canvas.RegisterOverlay(this.m_probe);
 			this.Form.Show();
 			Application.DoEvents();
 		}
@@ -52,6 +51,8 @@ namespace OpenGLCanvas3DLib.Tests
 		/// </summary>
 		public Frame Render()
 		{
+			// Registered at the first frame, after the test's own screen overlays.
+			this.Canvas.RegisterOverlay(this.m_probe);
 			this.Canvas.RefreshWindow();
 			return this.m_probe.Frame;
 		}

@@ -51,6 +51,15 @@ namespace OpenGLCanvas3DLib.Tests
 				host.Canvas.ExpandBoundingBox = false;
 				host.Canvas.RecomputeBoundingBox();
 				Assert.True(new RectangleF3D(0f, 0f, -1f, 1f, 2f, 2f) == host.Canvas.BoundingBox);
+
+				// ResetView recomputes the box unless that is left to the caller.
+				second.Box = new RectangleF3D(0f, 0f, 0f, 3f, 1f, 1f);
+				host.Canvas.ComputeBBOnDemand = true;
+				host.Canvas.ResetView(0f, 0f);
+				Assert.True(new RectangleF3D(0f, 0f, -1f, 1f, 2f, 2f) == host.Canvas.BoundingBox);
+				host.Canvas.ComputeBBOnDemand = false;
+				host.Canvas.ResetView(0f, 0f);
+				Assert.True(new RectangleF3D(0f, 0f, 0f, 3f, 2f, 1f) == host.Canvas.BoundingBox);
 			}
 		}
 
@@ -73,6 +82,7 @@ namespace OpenGLCanvas3DLib.Tests
 		{
 			private readonly List<string> m_log;
 			private readonly string m_name;
+			private Point m_mouse = new Point(-10, -10);
 
 			public MouseOverlay(IUserInteractive canvas, List<string> log, string name) : base(canvas, false)
 			{
@@ -87,9 +97,17 @@ namespace OpenGLCanvas3DLib.Tests
 
 			protected override void OnMouseDown(object sender, MouseEventArgs e) { this.m_log.Add(this.m_name + " down " + e.X); }
 			protected override void OnMouseUp(object sender, MouseEventArgs e) { this.m_log.Add(this.m_name + " up " + e.X); }
-			protected override void OnMouseMove(object sender, MouseEventArgs e) { this.m_log.Add(this.m_name + " move " + e.X); }
+			protected override void OnMouseMove(object sender, MouseEventArgs e)
+			{
+				this.m_log.Add(this.m_name + " move " + e.X);
+				this.m_mouse = e.Location;
+			}
 			protected override void OnMouseClick(object sender, MouseEventArgs e) { this.m_log.Add(this.m_name + " click " + e.X); }
-			protected override void DoRender() { }
+			// A dot where the mouse last moved, in the screen overlays' pixel coordinates.
+			protected override void DoRender()
+			{
+				this.RenderService.RenderPointCloud(new float[] { this.m_mouse.X, this.m_mouse.Y, 0f }, Color.Red, 5f);
+			}
 			protected override void Destroy() { }
 		}
 
@@ -115,6 +133,11 @@ namespace OpenGLCanvas3DLib.Tests
 				host.Canvas.Mouse("click", 4, 0);
 				Assert.Equal(new[] { "second down 1", "first down 1", "second move 2", "first move 2", "second up 3", "first up 3", "second click 4", "first click 4" }, log);
 				Assert.Equal(new Point(5, 195), first.Clamp(new Point(-3, 290), 5));
+				host.Canvas.Mouse("move", 30, 40);
+				Frame frame = host.Render();
+				Assert.Equal(Color.Red.ToArgb(), frame[30, 40].ToArgb());
+				Assert.InRange(frame.Count(Color.Red, new Rectangle(27, 37, 7, 7)), 16, 25);
+				Assert.Equal(frame.Count(Color.Red, new Rectangle(27, 37, 7, 7)), frame.Count(Color.Red));
 			}
 		}
 
