@@ -6,7 +6,8 @@ namespace OpenGLCanvas3DLib
 {
 	/// <summary>
 	/// The control that callers place on a form: it draws the 3D scene with OpenGL once InitGL has
-	/// been called, and hands its view state and overlays on to its native window.
+	/// been called, and hands its view state and overlays on to its native window, which it holds
+	/// from its creation so that it can be set up before InitGL.
 	/// </summary>
 	public class OpenGLCanvas3D : UserControl, IUserInteractive
 	{
@@ -186,14 +187,14 @@ namespace OpenGLCanvas3DLib
 		{
 			// Opaque, so that WinForms paints no background over the OpenGL picture.
 			base.SetStyle(ControlStyles.Opaque | ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint, true);
+			this.m_nativeWindow = new GLNativeWindow3D(this);
 		}
 		/// <summary>
-		/// Creates the native window, its OpenGL context and its rendering service; call it before
+		/// Creates the OpenGL context and the rendering service of the native window; call it before
 		/// creating overlays.
 		/// </summary>
 		public void InitGL()
 		{
-			this.m_nativeWindow = new GLNativeWindow3D(this);
 			this.m_nativeWindow.InitGL();
 		}
 		public void RegisterOverlay(GLOverlayBase overlay)
@@ -217,11 +218,11 @@ namespace OpenGLCanvas3DLib
 			this.m_nativeWindow.RecomputeBoundingBox();
 		}
 		/// <summary>
-		/// Draws a frame now.
+		/// Draws a frame now; draws nothing before InitGL.
 		/// </summary>
 		public void RefreshWindow()
 		{
-			if (this.m_nativeWindow != null)
+			if (this.RenderingService != null)
 			{
 				this.m_nativeWindow.RenderFrame();
 			}

@@ -22,7 +22,10 @@ namespace OpenGLCanvas3DLib.Tests
 		public readonly Canvas Canvas = new Canvas();
 		private readonly PixelProbe m_probe;
 
-		public CanvasHost()
+		/// <summary>
+		/// The setup runs on the placed canvas before InitGL, as a form's own setup code would.
+		/// </summary>
+		public CanvasHost(Action<Canvas> setup = null)
 		{
 			this.Form.FormBorderStyle = FormBorderStyle.None;
 			this.Form.StartPosition = FormStartPosition.Manual;
@@ -30,6 +33,7 @@ namespace OpenGLCanvas3DLib.Tests
 			this.Form.ClientSize = new Size(Size, Size);
 			this.Canvas.Dock = DockStyle.Fill;
 			this.Form.Controls.Add(this.Canvas);
+			setup?.Invoke(this.Canvas);
 			this.Canvas.InitGL();
 			this.m_probe = new PixelProbe(this.Canvas);
 			this.Form.Show();

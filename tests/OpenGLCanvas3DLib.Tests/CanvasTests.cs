@@ -17,10 +17,11 @@ namespace OpenGLCanvas3DLib.Tests
 			using (var early = new Canvas())
 			{
 				Assert.Throws<InvalidOperationException>(() => new SceneOverlay(early, null, null));
+				early.RefreshWindow();
 			}
-			using (var host = new CanvasHost())
+			// Set before InitGL, and seen in the first frame.
+			using (var host = new CanvasHost(c => c.BackgroundColor = Color.Blue))
 			{
-				host.Canvas.BackgroundColor = Color.Blue;
 				// A quad in the upper right quarter of the box, seen straight on.
 				host.Add(s => s.RenderZAlignedOrthoQuad(new PointF3D(0.5f, 0.5f, 0f), 0.5f, 0.5f, Color.Red, false), CanvasHost.Cube);
 				host.Canvas.ResetView(0f, 0f);
