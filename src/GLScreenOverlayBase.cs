@@ -74,8 +74,7 @@ namespace OpenGLCanvas3DLib
 			}
 		}
 		/// <summary>
-		/// The flag is left set, so a later RegisterEventHandlers call does nothing and the
-		/// handlers stay detached.
+		/// Clears the flag, so a later RegisterEventHandlers call attaches the handlers again.
 		/// </summary>
 		internal void UnregisterEventHandlers()
 		{
@@ -85,6 +84,7 @@ namespace OpenGLCanvas3DLib
 				base.UserInteractive.CanvasMouseUp -= this.m_onMouseUpPrivateHandler;
 				base.UserInteractive.CanvasMouseMove -= this.m_onMouseMovePrivateHandler;
 				base.UserInteractive.CanvasMouseClick -= this.m_onMouseClickPrivateHandler;
+				this.m_eventsRegistered = false;
 			}
 		}
 		private void OnMouseDownPrivate(object sender, MouseEventArgs e)

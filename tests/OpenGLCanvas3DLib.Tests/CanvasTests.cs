@@ -133,6 +133,11 @@ namespace OpenGLCanvas3DLib.Tests
 				host.Canvas.Mouse("up", 3, 0);
 				host.Canvas.Mouse("click", 4, 0);
 				Assert.Equal(new[] { "second down 1", "first down 1", "second move 2", "first move 2", "second up 3", "first up 3", "second click 4", "first click 4" }, log);
+				log.Clear();
+				first.UnregisterEventHandlers();
+				host.Canvas.RegisterEvents();
+				host.Canvas.Mouse("down", 5, 0);
+				Assert.Equal(new[] { "second down 5", "first down 5" }, log);
 				Assert.Equal(new Point(5, 195), first.Clamp(new Point(-3, 290), 5));
 				host.Canvas.Mouse("move", 30, 40);
 				Frame frame = host.Render();
