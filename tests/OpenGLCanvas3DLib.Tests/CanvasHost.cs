@@ -84,10 +84,10 @@ namespace OpenGLCanvas3DLib.Tests
 			this.Canvas.RenderingService.GLRC.RunBlocking(() =>
 			{
 				uint target = height == 0 ? 0x0DE0u : 0x0DE1u;
-				glGenTextures(1, out texture);
-				glBindTexture(target, texture);
-				glTexParameteri(target, 0x2801, 0x2600);
-				glTexParameteri(target, 0x2800, 0x2600);
+				Module1.glGenTextures(1, out texture);
+				Module1.glBindTexture(target, texture);
+				Module1.glTexParameteri(target, 0x2801, 0x2600);
+				Module1.glTexParameteri(target, 0x2800, 0x2600);
 				int[] data = Array.ConvertAll(colors, c => c.ToArgb());
 				if (height == 0)
 				{
@@ -101,9 +101,6 @@ namespace OpenGLCanvas3DLib.Tests
 			return texture;
 		}
 
-		[DllImport("libGL.so.1")] private static extern void glGenTextures(int n, out uint texture);
-		[DllImport("libGL.so.1")] private static extern void glBindTexture(uint target, uint texture);
-		[DllImport("libGL.so.1")] private static extern void glTexParameteri(uint target, uint pname, int param);
 		[DllImport("libGL.so.1")] private static extern void glTexImage1D(uint target, int level, int internalFormat, int width, int border, uint format, uint type, int[] data);
 		[DllImport("libGL.so.1")] private static extern void glTexImage2D(uint target, int level, int internalFormat, int width, int height, int border, uint format, uint type, int[] data);
 
