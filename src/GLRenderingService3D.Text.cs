@@ -28,7 +28,7 @@ namespace OpenGLCanvas3DLib
         {
             PointF3D ndc = TransformPointToNDC(position);
             int[] viewport = new int[4];
-            Module1.glGetIntegerv(GL_VIEWPORT, viewport);
+            NativeMethods.glGetIntegerv(GL_VIEWPORT, viewport);
 
             Size size;
             using (var measureBitmap = new Bitmap(1, 1))
@@ -51,10 +51,10 @@ namespace OpenGLCanvas3DLib
             }
 
             uint texture;
-            Module1.glGenTextures(1, out texture);
-            Module1.glBindTexture(GL_TEXTURE_2D, texture);
-            Module1.glTexParameteri(GL_TEXTURE_2D, GL_TEXTURE_MIN_FILTER, GL_NEAREST);
-            Module1.glTexParameteri(GL_TEXTURE_2D, GL_TEXTURE_MAG_FILTER, GL_NEAREST);
+            NativeMethods.glGenTextures(1, out texture);
+            NativeMethods.glBindTexture(GL_TEXTURE_2D, texture);
+            NativeMethods.glTexParameteri(GL_TEXTURE_2D, GL_TEXTURE_MIN_FILTER, GL_NEAREST);
+            NativeMethods.glTexParameteri(GL_TEXTURE_2D, GL_TEXTURE_MAG_FILTER, GL_NEAREST);
             using (var bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb))
             {
                 using (var graphics = Graphics.FromImage(bitmap))
@@ -66,7 +66,7 @@ namespace OpenGLCanvas3DLib
                     graphics.DrawString(text, font, brush, 0.0f, 0.0f);
                 }
                 BitmapData data = bitmap.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                Module1.glTexImage2D(GL_TEXTURE_2D, 0, GL_RGBA, size.Width, size.Height, 0, GL_BGRA, GL_UNSIGNED_BYTE, data.Scan0);
+                NativeMethods.glTexImage2D(GL_TEXTURE_2D, 0, GL_RGBA, size.Width, size.Height, 0, GL_BGRA, GL_UNSIGNED_BYTE, data.Scan0);
                 bitmap.UnlockBits(data);
             }
 
@@ -82,9 +82,9 @@ namespace OpenGLCanvas3DLib
 
             // The quad is drawn in window pixels on top of everything, then the projection and
             // the depth test are put back as they were.
-            bool depthTest = Module1.glIsEnabled(GL_DEPTH_TEST) != 0;
+            bool depthTest = NativeMethods.glIsEnabled(GL_DEPTH_TEST) != 0;
             DisableDepthTest();
-            Module1.glPushMatrix();
+            NativeMethods.glPushMatrix();
             var pixels = new ManagedMatrix(4);
             pixels.LoadOrthographic(viewport[0], viewport[0] + viewport[2], viewport[1], viewport[1] + viewport[3], -1.0f, 1.0f);
             pixels.ApplyToGL();
@@ -97,12 +97,12 @@ namespace OpenGLCanvas3DLib
             VBO.Render(GLPrimitiveType.TRIANGLE_STRIP);
             m_shader.SetUniformBool(GLShaderDefs.MapTextureUniform, false);
 
-            Module1.glPopMatrix();
+            NativeMethods.glPopMatrix();
             if (depthTest)
             {
                 EnableDepthTest();
             }
-            Module1.glDeleteTextures(1, ref texture);
+            NativeMethods.glDeleteTextures(1, ref texture);
         }
 
         /*! \brief Set the matrices that TransformPointToNDC and GetCameraPositionInWorldCoords

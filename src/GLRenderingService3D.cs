@@ -154,7 +154,7 @@ namespace OpenGLCanvas3DLib
 		 */
         public void EnableDepthTest()
         {
-            Module1.glEnable(GL_DEPTH_TEST);
+            NativeMethods.glEnable(GL_DEPTH_TEST);
         }
 
         /*! \brief Disable the depth test. Normally this is not something that client code
@@ -163,7 +163,7 @@ namespace OpenGLCanvas3DLib
 		 */
         public void DisableDepthTest()
         {
-            Module1.glDisable(GL_DEPTH_TEST);
+            NativeMethods.glDisable(GL_DEPTH_TEST);
         }
 
         // text and geometry rendering functions
@@ -225,13 +225,13 @@ namespace OpenGLCanvas3DLib
             // not.
             if (stipple)
             {
-                Module1.glEnable(GL_LINE_STIPPLE);
+                NativeMethods.glEnable(GL_LINE_STIPPLE);
             }
 
-            Module1.glLineWidth(width);
+            NativeMethods.glLineWidth(width);
             // System.Drawing channels are bytes from 0 to 255, while glColor4f takes values from 0
             // to 1; for example, 128 becomes about 0.502.
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
 
             // The shared VBO is resized to the float count of this draw before loading, because
             // every render call reuses the same buffer.
@@ -242,7 +242,7 @@ namespace OpenGLCanvas3DLib
 
             if (stipple)
             {
-                Module1.glDisable(GL_LINE_STIPPLE);
+                NativeMethods.glDisable(GL_LINE_STIPPLE);
             }
         }
 
@@ -373,8 +373,8 @@ namespace OpenGLCanvas3DLib
             // Invariant scale keeps the cross the same size on screen regardless of zoom.
             m_shader.SetUniformBool(GLShaderDefs.InvariantScaleUniform, true);
 
-            Module1.glLineWidth(width);
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glLineWidth(width);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
 
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
@@ -432,7 +432,7 @@ namespace OpenGLCanvas3DLib
                 };
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
             VBO.Render(GLPrimitiveType.TRIANGLE_STRIP);
@@ -481,7 +481,7 @@ namespace OpenGLCanvas3DLib
                 };
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
             VBO.Render(GLPrimitiveType.TRIANGLE_STRIP);
@@ -530,7 +530,7 @@ namespace OpenGLCanvas3DLib
                 };
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
             VBO.Render(GLPrimitiveType.TRIANGLE_STRIP);
@@ -906,7 +906,7 @@ namespace OpenGLCanvas3DLib
                 }
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
 
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
@@ -998,14 +998,14 @@ namespace OpenGLCanvas3DLib
                 rads = (float)(incrementAngle + rads);
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
             // Culling is turned off so that the inside of the open tube stays visible, then turned
             // back on because Init leaves it enabled for everything else.
-            Module1.glDisable(GL_CULL_FACE);
+            NativeMethods.glDisable(GL_CULL_FACE);
             VBO.Reallocate(vertices.Length);
             VBO.LoadVertices(vertices, 3, 0);
             VBO.Render(GLPrimitiveType.TRIANGLE_STRIP);
-            Module1.glEnable(GL_CULL_FACE);
+            NativeMethods.glEnable(GL_CULL_FACE);
         }
 
         /*! \brief Render a point cloud.
@@ -1038,8 +1038,8 @@ namespace OpenGLCanvas3DLib
                     throw new ArgumentException("pointSize <= 0.0f");
                 }
 
-                Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
-                Module1.glPointSize(pointSize);
+                NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+                NativeMethods.glPointSize(pointSize);
 
                 VBO.Reallocate(positions.Length);
                 VBO.LoadVertices(positions, 3, 0);
@@ -1082,7 +1082,7 @@ namespace OpenGLCanvas3DLib
                     throw new ArgumentException("pointSize <= 0.0f");
                 }
 
-                Module1.glPointSize(pointSize);
+                NativeMethods.glPointSize(pointSize);
                 // Colours come from the scale through the value attribute, and opacity is forced
                 // for points. Both flags are cleared after the draw so that later items use plain
                 // colour again.
@@ -1124,17 +1124,17 @@ namespace OpenGLCanvas3DLib
                 return;
             }
 
-            Module1.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
+            NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
             // Culling is disabled so that both faces of open meshes show; it is re-enabled after
             // the draw.
-            Module1.glDisable(GL_CULL_FACE);
+            NativeMethods.glDisable(GL_CULL_FACE);
 
             if (renderAsMesh)
             {
                 // Wireframe mode draws the triangle edges as thin lines; polygon mode is restored
                 // to fill afterwards so that later solids are not drawn as wireframes.
-                Module1.glLineWidth(0.5f);
-                Module1.glPolygonMode(GL_FRONT_AND_BACK, GL_LINE);
+                NativeMethods.glLineWidth(0.5f);
+                NativeMethods.glPolygonMode(GL_FRONT_AND_BACK, GL_LINE);
             }
 
             VBO.Reallocate(positions.Length);
@@ -1145,11 +1145,11 @@ namespace OpenGLCanvas3DLib
             EBO.Render(GLPrimitiveType.TRIANGLES);
             VBO.Deactivate();
 
-            Module1.glEnable(GL_CULL_FACE);
+            NativeMethods.glEnable(GL_CULL_FACE);
 
             if (renderAsMesh)
             {
-                Module1.glPolygonMode(GL_FRONT_AND_BACK, GL_FILL);
+                NativeMethods.glPolygonMode(GL_FRONT_AND_BACK, GL_FILL);
             }
         }
 
@@ -1197,7 +1197,7 @@ namespace OpenGLCanvas3DLib
             // untextured.
             m_shader.SetUniformBool(GLShaderDefs.MapTextureUniform, true);
 
-            Module1.glDisable(GL_CULL_FACE);
+            NativeMethods.glDisable(GL_CULL_FACE);
 
             VBO.Reallocate(positions.Length + texCoords.Length);
             VBO.LoadVertices(positions, 3, 0);
@@ -1226,7 +1226,7 @@ namespace OpenGLCanvas3DLib
 
             VBO.Deactivate();
 
-            Module1.glEnable(GL_CULL_FACE);
+            NativeMethods.glEnable(GL_CULL_FACE);
 
             m_shader.SetUniformBool(GLShaderDefs.MapTextureUniform, false);
         }
@@ -1294,12 +1294,12 @@ namespace OpenGLCanvas3DLib
             }
 
             m_shader.SetUniformBool(GLShaderDefs.MapColorUniform, true);
-            Module1.glDisable(GL_CULL_FACE);
+            NativeMethods.glDisable(GL_CULL_FACE);
 
             if (renderAsMesh)
             {
-                Module1.glLineWidth(0.5f);
-                Module1.glPolygonMode(GL_FRONT_AND_BACK, GL_LINE);
+                NativeMethods.glLineWidth(0.5f);
+                NativeMethods.glPolygonMode(GL_FRONT_AND_BACK, GL_LINE);
             }
 
             uint valueIndex = m_shader.GetAttributeLocation(GLShaderDefs.ValueAttribute);
@@ -1314,11 +1314,11 @@ namespace OpenGLCanvas3DLib
             EBO.Render(GLPrimitiveType.TRIANGLES);
             VBO.Deactivate();
 
-            Module1.glEnable(GL_CULL_FACE);
+            NativeMethods.glEnable(GL_CULL_FACE);
 
             if (renderAsMesh)
             {
-                Module1.glPolygonMode(GL_FRONT_AND_BACK, GL_FILL);
+                NativeMethods.glPolygonMode(GL_FRONT_AND_BACK, GL_FILL);
             }
 
             m_shader.SetUniformBool(GLShaderDefs.MapColorUniform, false);
@@ -1374,7 +1374,7 @@ namespace OpenGLCanvas3DLib
 
             m_shader.SetUniformBool(GLShaderDefs.MapTextureUniform, true);
             m_shader.SetUniformBool(GLShaderDefs.MapColorUniform, true);
-            Module1.glDisable(GL_CULL_FACE);
+            NativeMethods.glDisable(GL_CULL_FACE);
 
             uint valueIndex = m_shader.GetAttributeLocation(GLShaderDefs.ValueAttribute);
             
@@ -1402,7 +1402,7 @@ namespace OpenGLCanvas3DLib
             
             VBO.Deactivate();
 
-            Module1.glEnable(GL_CULL_FACE);
+            NativeMethods.glEnable(GL_CULL_FACE);
 
             m_shader.SetUniformBool(GLShaderDefs.MapTextureUniform, false);
             m_shader.SetUniformBool(GLShaderDefs.MapColorUniform, false);
@@ -1440,14 +1440,14 @@ namespace OpenGLCanvas3DLib
         {
             // Back faces are culled by default, and individual renderers switch this off only for
             // the length of their own draw.
-            Module1.glEnable(GL_CULL_FACE);
-            Module1.glCullFace(GL_BACK);
+            NativeMethods.glEnable(GL_CULL_FACE);
+            NativeMethods.glCullFace(GL_BACK);
 
             // Polygon offset pushes filled polygons slightly back in depth (factor 1, units 2).
             // This lets lines drawn on top of surfaces, such as grids and axes, win the depth test
             // instead of flickering.
-            Module1.glEnable(GL_POLYGON_OFFSET_FILL);
-            Module1.glPolygonOffset(1.0f, 2.0f);
+            NativeMethods.glEnable(GL_POLYGON_OFFSET_FILL);
+            NativeMethods.glPolygonOffset(1.0f, 2.0f);
 
             m_shader = new ManagedShader();
             // The shader is compiled and activated before any uniform is set, because uniforms go

@@ -69,10 +69,10 @@ namespace OpenGLCanvasBase
 			this.m_glrc.RunBlocking(delegate
 			{
 				Size size = this.m_parent.ClientSize;
-				Module1.glViewport(0, 0, size.Width, size.Height);
+				NativeMethods.glViewport(0, 0, size.Width, size.Height);
 				Color color = this.BackgroundColor;
-				Module1.glClearColor(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
-				Module1.glClear(GL_COLOR_BUFFER_BIT | GL_DEPTH_BUFFER_BIT);
+				NativeMethods.glClearColor(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
+				NativeMethods.glClear(GL_COLOR_BUFFER_BIT | GL_DEPTH_BUFFER_BIT);
 				this.RenderScene(size);
 				this.m_glrc.SwapBuffers();
 			});

@@ -60,10 +60,10 @@ namespace OpenGLCanvasBase
 		/// </summary>
 		protected virtual void Init()
 		{
-			Module1.glEnable(GL_DEPTH_TEST);
-			Module1.glEnable(GL_BLEND);
-			Module1.glBlendFunc(GL_SRC_ALPHA, GL_ONE_MINUS_SRC_ALPHA);
-			Module1.glLineStipple(2, 0x00FF);
+			NativeMethods.glEnable(GL_DEPTH_TEST);
+			NativeMethods.glEnable(GL_BLEND);
+			NativeMethods.glBlendFunc(GL_SRC_ALPHA, GL_ONE_MINUS_SRC_ALPHA);
+			NativeMethods.glLineStipple(2, 0x00FF);
 			this.m_vbo = new ManagedVertexBuffer();
 			this.m_ebo = new ManagedIndexBuffer();
 		}

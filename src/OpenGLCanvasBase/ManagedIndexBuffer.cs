@@ -13,26 +13,26 @@ namespace OpenGLCanvasBase
 		private int m_indexCount;
 		public ManagedIndexBuffer()
 		{
-			Module1.glGenBuffers(1, out this.m_buffer);
+			NativeMethods.glGenBuffers(1, out this.m_buffer);
 		}
 		public void LoadIndices(uint[] indices)
 		{
-			Module1.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, this.m_buffer);
-			Module1.glBufferData(GL_ELEMENT_ARRAY_BUFFER, (IntPtr)(indices.Length * sizeof(uint)), indices, GL_DYNAMIC_DRAW);
-			Module1.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, 0);
+			NativeMethods.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, this.m_buffer);
+			NativeMethods.glBufferData(GL_ELEMENT_ARRAY_BUFFER, (IntPtr)(indices.Length * sizeof(uint)), indices, GL_DYNAMIC_DRAW);
+			NativeMethods.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, 0);
 			this.m_indexCount = indices.Length;
 		}
 		public void Render(GLPrimitiveType type)
 		{
-			Module1.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, this.m_buffer);
-			Module1.glDrawElements((uint)type, this.m_indexCount, GL_UNSIGNED_INT, IntPtr.Zero);
-			Module1.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, 0);
+			NativeMethods.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, this.m_buffer);
+			NativeMethods.glDrawElements((uint)type, this.m_indexCount, GL_UNSIGNED_INT, IntPtr.Zero);
+			NativeMethods.glBindBuffer(GL_ELEMENT_ARRAY_BUFFER, 0);
 		}
 		public void Dispose()
 		{
 			if (this.m_buffer != 0)
 			{
-				Module1.glDeleteBuffers(1, ref this.m_buffer);
+				NativeMethods.glDeleteBuffers(1, ref this.m_buffer);
 				this.m_buffer = 0;
 			}
 		}

@@ -112,8 +112,8 @@ namespace OpenGLCanvasBase
 		/// </summary>
 		public void ApplyToGL()
 		{
-			Module1.glMatrixMode(GL_PROJECTION);
-			Module1.glLoadMatrixf(this.GetEffectiveMatrix());
+			NativeMethods.glMatrixMode(GL_PROJECTION);
+			NativeMethods.glLoadMatrixf(this.GetEffectiveMatrix());
 		}
 		private float[] GetEffectiveMatrix()
 		{

@@ -21,23 +21,23 @@ namespace OpenGLCanvasBase
 			this.m_control = control;
 			this.m_window = control.Handle;
 			this.m_thread = Thread.CurrentThread;
-			this.m_display = Module1.XOpenDisplay(IntPtr.Zero);
+			this.m_display = NativeMethods.XOpenDisplay(IntPtr.Zero);
 			if (this.m_display == IntPtr.Zero)
 			{
 				OpenGLCanvasException.Throw("Cannot open the X display.");
 			}
 			// The context is made for the visual the window already has.
-			Module1.XWindowAttributes attributes;
-			Module1.XGetWindowAttributes(this.m_display, this.m_window, out attributes);
-			Module1.XVisualInfo template = default(Module1.XVisualInfo);
-			template.visualid = Module1.XVisualIDFromVisual(attributes.visual);
+			NativeMethods.XWindowAttributes attributes;
+			NativeMethods.XGetWindowAttributes(this.m_display, this.m_window, out attributes);
+			NativeMethods.XVisualInfo template = default(NativeMethods.XVisualInfo);
+			template.visualid = NativeMethods.XVisualIDFromVisual(attributes.visual);
 			int count;
-			IntPtr visualInfo = Module1.XGetVisualInfo(this.m_display, (IntPtr)VisualIDMask, ref template, out count);
-			this.m_context = Module1.glXCreateContext(this.m_display, visualInfo, IntPtr.Zero, true);
-			Module1.XFree(visualInfo);
+			IntPtr visualInfo = NativeMethods.XGetVisualInfo(this.m_display, (IntPtr)VisualIDMask, ref template, out count);
+			this.m_context = NativeMethods.glXCreateContext(this.m_display, visualInfo, IntPtr.Zero, true);
+			NativeMethods.XFree(visualInfo);
 			if (this.m_context == IntPtr.Zero)
 			{
-				Module1.XCloseDisplay(this.m_display);
+				NativeMethods.XCloseDisplay(this.m_display);
 				OpenGLCanvasException.Throw("Cannot create an OpenGL context for the window.");
 			}
 		}
@@ -67,7 +67,7 @@ namespace OpenGLCanvasBase
 				}
 				return;
 			}
-			Module1.glXMakeCurrent(this.m_display, this.m_window, this.m_context);
+			NativeMethods.glXMakeCurrent(this.m_display, this.m_window, this.m_context);
 			action();
 		}
 		/// <summary>
@@ -75,8 +75,8 @@ namespace OpenGLCanvasBase
 		/// </summary>
 		public void SwapBuffers()
 		{
-			Module1.glXSwapBuffers(this.m_display, this.m_window);
-			Module1.XSync(this.m_display, false);
+			NativeMethods.glXSwapBuffers(this.m_display, this.m_window);
+			NativeMethods.XSync(this.m_display, false);
 		}
 		/// <summary>
 		/// Releases the context and closes the connection.
@@ -85,9 +85,9 @@ namespace OpenGLCanvasBase
 		{
 			if (this.m_context != IntPtr.Zero)
 			{
-				Module1.glXMakeCurrent(this.m_display, IntPtr.Zero, IntPtr.Zero);
-				Module1.glXDestroyContext(this.m_display, this.m_context);
-				Module1.XCloseDisplay(this.m_display);
+				NativeMethods.glXMakeCurrent(this.m_display, IntPtr.Zero, IntPtr.Zero);
+				NativeMethods.glXDestroyContext(this.m_display, this.m_context);
+				NativeMethods.XCloseDisplay(this.m_display);
 				this.m_context = IntPtr.Zero;
 			}
 		}

@@ -24,20 +24,20 @@ namespace OpenGLCanvasBase
 		{
 			uint vertexShader = ManagedShader.CompileShader(GL_VERTEX_SHADER, vertexSource);
 			uint fragmentShader = ManagedShader.CompileShader(GL_FRAGMENT_SHADER, fragmentSource);
-			uint program = Module1.glCreateProgram();
-			Module1.glAttachShader(program, vertexShader);
-			Module1.glAttachShader(program, fragmentShader);
-			Module1.glLinkProgram(program);
-			Module1.glDeleteShader(vertexShader);
-			Module1.glDeleteShader(fragmentShader);
+			uint program = NativeMethods.glCreateProgram();
+			NativeMethods.glAttachShader(program, vertexShader);
+			NativeMethods.glAttachShader(program, fragmentShader);
+			NativeMethods.glLinkProgram(program);
+			NativeMethods.glDeleteShader(vertexShader);
+			NativeMethods.glDeleteShader(fragmentShader);
 			int status;
-			Module1.glGetProgramiv(program, GL_LINK_STATUS, out status);
+			NativeMethods.glGetProgramiv(program, GL_LINK_STATUS, out status);
 			if (status == 0)
 			{
 				StringBuilder log = new StringBuilder(4096);
 				int length;
-				Module1.glGetProgramInfoLog(program, log.Capacity, out length, log);
-				Module1.glDeleteProgram(program);
+				NativeMethods.glGetProgramInfoLog(program, log.Capacity, out length, log);
+				NativeMethods.glDeleteProgram(program);
 				OpenGLCanvasException.Throw("Shader link failed: " + log);
 			}
 			this.Dispose();
@@ -45,23 +45,23 @@ namespace OpenGLCanvasBase
 		}
 		public void ActivateShader()
 		{
-			Module1.glUseProgram(this.m_program);
+			NativeMethods.glUseProgram(this.m_program);
 		}
 		public void SetUniformBool(string name, bool value)
 		{
-			Module1.glUniform1i(Module1.glGetUniformLocation(this.m_program, name), value ? 1 : 0);
+			NativeMethods.glUniform1i(NativeMethods.glGetUniformLocation(this.m_program, name), value ? 1 : 0);
 		}
 		public void SetUniformFloat(string name, float value)
 		{
-			Module1.glUniform1f(Module1.glGetUniformLocation(this.m_program, name), value);
+			NativeMethods.glUniform1f(NativeMethods.glGetUniformLocation(this.m_program, name), value);
 		}
 		public void SetUniformInt(string name, int value)
 		{
-			Module1.glUniform1i(Module1.glGetUniformLocation(this.m_program, name), value);
+			NativeMethods.glUniform1i(NativeMethods.glGetUniformLocation(this.m_program, name), value);
 		}
 		public void SetUniformVector3f(string name, float x, float y, float z)
 		{
-			Module1.glUniform3f(Module1.glGetUniformLocation(this.m_program, name), x, y, z);
+			NativeMethods.glUniform3f(NativeMethods.glGetUniformLocation(this.m_program, name), x, y, z);
 		}
 		public void SetUniformSampler1D(string name, uint texture, int unit)
 		{
@@ -73,13 +73,13 @@ namespace OpenGLCanvasBase
 		}
 		public uint GetAttributeLocation(string name)
 		{
-			return (uint)Module1.glGetAttribLocation(this.m_program, name);
+			return (uint)NativeMethods.glGetAttribLocation(this.m_program, name);
 		}
 		public void Dispose()
 		{
 			if (this.m_program != 0)
 			{
-				Module1.glDeleteProgram(this.m_program);
+				NativeMethods.glDeleteProgram(this.m_program);
 				this.m_program = 0;
 			}
 		}
@@ -88,24 +88,24 @@ namespace OpenGLCanvasBase
 		/// </summary>
 		private void SetUniformSampler(uint target, string name, uint texture, int unit)
 		{
-			Module1.glActiveTexture(GL_TEXTURE0 + (uint)unit);
-			Module1.glBindTexture(target, texture);
-			Module1.glActiveTexture(GL_TEXTURE0);
-			Module1.glUniform1i(Module1.glGetUniformLocation(this.m_program, name), unit);
+			NativeMethods.glActiveTexture(GL_TEXTURE0 + (uint)unit);
+			NativeMethods.glBindTexture(target, texture);
+			NativeMethods.glActiveTexture(GL_TEXTURE0);
+			NativeMethods.glUniform1i(NativeMethods.glGetUniformLocation(this.m_program, name), unit);
 		}
 		private static uint CompileShader(uint type, string source)
 		{
-			uint shader = Module1.glCreateShader(type);
-			Module1.glShaderSource(shader, 1, new string[] { source }, null);
-			Module1.glCompileShader(shader);
+			uint shader = NativeMethods.glCreateShader(type);
+			NativeMethods.glShaderSource(shader, 1, new string[] { source }, null);
+			NativeMethods.glCompileShader(shader);
 			int status;
-			Module1.glGetShaderiv(shader, GL_COMPILE_STATUS, out status);
+			NativeMethods.glGetShaderiv(shader, GL_COMPILE_STATUS, out status);
 			if (status == 0)
 			{
 				StringBuilder log = new StringBuilder(4096);
 				int length;
-				Module1.glGetShaderInfoLog(shader, log.Capacity, out length, log);
-				Module1.glDeleteShader(shader);
+				NativeMethods.glGetShaderInfoLog(shader, log.Capacity, out length, log);
+				NativeMethods.glDeleteShader(shader);
 				OpenGLCanvasException.Throw("Shader compilation failed: " + log);
 			}
 			return shader;

@@ -22,16 +22,16 @@ namespace OpenGLCanvasBase
 		private uint m_attribIndex;
 		public ManagedVertexBuffer()
 		{
-			Module1.glGenBuffers(1, out this.m_buffer);
+			NativeMethods.glGenBuffers(1, out this.m_buffer);
 		}
 		/// <summary>
 		/// Sizes the buffer for floatCount floats and forgets what was loaded before.
 		/// </summary>
 		public void Reallocate(int floatCount)
 		{
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
-			Module1.glBufferData(GL_ARRAY_BUFFER, (IntPtr)(floatCount * sizeof(float)), IntPtr.Zero, GL_DYNAMIC_DRAW);
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, 0);
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
+			NativeMethods.glBufferData(GL_ARRAY_BUFFER, (IntPtr)(floatCount * sizeof(float)), IntPtr.Zero, GL_DYNAMIC_DRAW);
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, 0);
 			this.m_vertexCount = 0;
 			this.m_texCoordOffset = -1;
 			this.m_attribComponents = 0;
@@ -60,29 +60,29 @@ namespace OpenGLCanvasBase
 		}
 		public void Activate()
 		{
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
-			Module1.glEnableClientState(GL_VERTEX_ARRAY);
-			Module1.glVertexPointer(this.m_vertexComponents, GL_FLOAT, 0, (IntPtr)(this.m_vertexOffset * sizeof(float)));
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
+			NativeMethods.glEnableClientState(GL_VERTEX_ARRAY);
+			NativeMethods.glVertexPointer(this.m_vertexComponents, GL_FLOAT, 0, (IntPtr)(this.m_vertexOffset * sizeof(float)));
 			if (this.m_texCoordOffset >= 0)
 			{
-				Module1.glEnableClientState(GL_TEXTURE_COORD_ARRAY);
-				Module1.glTexCoordPointer(2, GL_FLOAT, 0, (IntPtr)(this.m_texCoordOffset * sizeof(float)));
+				NativeMethods.glEnableClientState(GL_TEXTURE_COORD_ARRAY);
+				NativeMethods.glTexCoordPointer(2, GL_FLOAT, 0, (IntPtr)(this.m_texCoordOffset * sizeof(float)));
 			}
 			if (this.m_attribComponents > 0)
 			{
-				Module1.glEnableVertexAttribArray(this.m_attribIndex);
-				Module1.glVertexAttribPointer(this.m_attribIndex, this.m_attribComponents, GL_FLOAT, 0, 0, (IntPtr)(this.m_attribOffset * sizeof(float)));
+				NativeMethods.glEnableVertexAttribArray(this.m_attribIndex);
+				NativeMethods.glVertexAttribPointer(this.m_attribIndex, this.m_attribComponents, GL_FLOAT, 0, 0, (IntPtr)(this.m_attribOffset * sizeof(float)));
 			}
 		}
 		public void Deactivate()
 		{
-			Module1.glDisableClientState(GL_VERTEX_ARRAY);
-			Module1.glDisableClientState(GL_TEXTURE_COORD_ARRAY);
+			NativeMethods.glDisableClientState(GL_VERTEX_ARRAY);
+			NativeMethods.glDisableClientState(GL_TEXTURE_COORD_ARRAY);
 			if (this.m_attribComponents > 0)
 			{
-				Module1.glDisableVertexAttribArray(this.m_attribIndex);
+				NativeMethods.glDisableVertexAttribArray(this.m_attribIndex);
 			}
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, 0);
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, 0);
 		}
 		/// <summary>
 		/// Draws every loaded vertex; activates the buffer for the draw itself.
@@ -90,22 +90,22 @@ namespace OpenGLCanvasBase
 		public void Render(GLPrimitiveType type)
 		{
 			this.Activate();
-			Module1.glDrawArrays((uint)type, 0, this.m_vertexCount);
+			NativeMethods.glDrawArrays((uint)type, 0, this.m_vertexCount);
 			this.Deactivate();
 		}
 		public void Dispose()
 		{
 			if (this.m_buffer != 0)
 			{
-				Module1.glDeleteBuffers(1, ref this.m_buffer);
+				NativeMethods.glDeleteBuffers(1, ref this.m_buffer);
 				this.m_buffer = 0;
 			}
 		}
 		private void Load(float[] data, int floatOffset)
 		{
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
-			Module1.glBufferSubData(GL_ARRAY_BUFFER, (IntPtr)(floatOffset * sizeof(float)), (IntPtr)(data.Length * sizeof(float)), data);
-			Module1.glBindBuffer(GL_ARRAY_BUFFER, 0);
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, this.m_buffer);
+			NativeMethods.glBufferSubData(GL_ARRAY_BUFFER, (IntPtr)(floatOffset * sizeof(float)), (IntPtr)(data.Length * sizeof(float)), data);
+			NativeMethods.glBindBuffer(GL_ARRAY_BUFFER, 0);
 		}
 	}
 }

@@ -84,10 +84,10 @@ namespace OpenGLCanvas3DLib.Tests
 			this.Canvas.RenderingService.GLRC.RunBlocking(() =>
 			{
 				uint target = height == 0 ? 0x0DE0u : 0x0DE1u;
-				Module1.glGenTextures(1, out texture);
-				Module1.glBindTexture(target, texture);
-				Module1.glTexParameteri(target, 0x2801, 0x2600);
-				Module1.glTexParameteri(target, 0x2800, 0x2600);
+				NativeMethods.glGenTextures(1, out texture);
+				NativeMethods.glBindTexture(target, texture);
+				NativeMethods.glTexParameteri(target, 0x2801, 0x2600);
+				NativeMethods.glTexParameteri(target, 0x2800, 0x2600);
 				int[] data = Array.ConvertAll(colors, c => c.ToArgb());
 				if (height == 0)
 				{

@@ -6,7 +6,7 @@ namespace OpenGLCanvasBase
 	/// <summary>
 	/// The OpenGL, GLX and Xlib entry points, from Mesa's libGL.so.1 and libX11.so.6.
 	/// </summary>
-	internal static class Module1
+	internal static class NativeMethods
 	{
 		private const string GL = "libGL.so.1";
 		private const string X11 = "libX11.so.6";
