@@ -1,7 +1,6 @@
 using OpenGLCanvasBase;
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 namespace OpenGLCanvas3DLib
 {
 	/// <summary>
@@ -58,7 +57,7 @@ namespace OpenGLCanvas3DLib
 		/// Destroy runs only on explicit disposal; finalization alone releases nothing.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

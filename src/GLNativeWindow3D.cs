@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 namespace OpenGLCanvas3DLib
 {
@@ -319,7 +318,7 @@ namespace OpenGLCanvas3DLib
 			this.m_defaultZoom = Math.Max(size.Length * 1.5f, 1f);
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 namespace OpenGLCanvas3DLib
 {
 	/// <summary>
@@ -71,7 +70,7 @@ namespace OpenGLCanvas3DLib
 				return this.m_userInteraction.RenderingService;
 			}
 		}
-		protected GLOverlayBase(IUserInteractive userInteraction, [MarshalAs(UnmanagedType.U1)] bool autoRefresh)
+		protected GLOverlayBase(IUserInteractive userInteraction, bool autoRefresh)
 		{
 			// Overlays need a live rendering service, so construction fails until the canvas has
 			// created one.
@@ -111,7 +110,7 @@ namespace OpenGLCanvas3DLib
 		/// objects that may already be finalized.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
-using System.Runtime.InteropServices;
 using OpenGLCanvasBase;
 
 namespace OpenGLCanvas3DLib
@@ -24,7 +23,7 @@ namespace OpenGLCanvas3DLib
          * black behind light text and white behind dark text.
          */
         public void RenderText(PointF3D position, Color color, Font font, string text,
-            TextAnchorType anchor, SizeF offset, [MarshalAs(UnmanagedType.U1)] bool drawBackround)
+            TextAnchorType anchor, SizeF offset, bool drawBackround)
         {
             PointF3D ndc = TransformPointToNDC(position);
             int[] viewport = new int[4];

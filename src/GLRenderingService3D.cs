@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using OpenGLCanvasBase;
 
@@ -54,17 +53,15 @@ namespace OpenGLCanvas3DLib
 
         public bool HideLabels
         {
-            // Marshalled as a one-byte bool so native callers see a single byte rather than a
-            // four-byte Win32 BOOL.
-            [return : MarshalAs(UnmanagedType.U1)] get { return m_hideLabels; }
-            [param : MarshalAs(UnmanagedType.U1)] set { m_hideLabels = value; }
+            get { return m_hideLabels; }
+            set { m_hideLabels = value; }
         }
 
         public bool InvertColors
         {
-            [return : MarshalAs(UnmanagedType.U1)] get { return m_invertColors; }
+            get { return m_invertColors; }
 
-            [param : MarshalAs(UnmanagedType.U1)] set {
+            set {
                 // Only a real change goes to the GL thread, so setting the same value repeatedly
                 // costs nothing.
                 if (m_invertColors != value)
@@ -102,7 +99,7 @@ namespace OpenGLCanvas3DLib
         /// These values stay the same for the whole frame, so they are set once rather than for
         /// each item.
         /// </summary>
-        public unsafe void SetInvariantRenderingParams([MarshalAs(UnmanagedType.U1)] bool isOrtho, PointF3D origin, int windowHeight)
+        public unsafe void SetInvariantRenderingParams(bool isOrtho, PointF3D origin, int windowHeight)
         {
             m_shader.SetUniformBool(GLShaderDefs.IsOrthoUniform, isOrtho);
             m_shader.SetUniformVector3f(GLShaderDefs.OriginUniform, origin.X, origin.Y, origin.Z);
@@ -135,7 +132,6 @@ namespace OpenGLCanvas3DLib
 		 * space) will be visible when it is drawn with the current camera
 		 * settings (i.e. is it within the viewing volume).
 		 */
-        [return : MarshalAs(UnmanagedType.U1)]
         public bool PointIsValid(PointF3D point)
         {
             // The bounds are strict, so a point lying exactly on a clip plane (NDC coordinate of
@@ -201,13 +197,13 @@ namespace OpenGLCanvas3DLib
             RenderText(position, color, font, text, anchor, offset, true);
         }
 
-        public void RenderText(PointF3D position, Color color, Font font, string text, TextAnchorType anchor, [MarshalAs(UnmanagedType.U1)] bool drawBackround)
+        public void RenderText(PointF3D position, Color color, Font font, string text, TextAnchorType anchor, bool drawBackround)
         {
             var offset = new SizeF(0, 0);
             RenderText(position, color, font, text, anchor, offset, drawBackround);
         }
 
-        public void RenderLine(PointF3D startPosition, PointF3D endPosition, Color color, float width, [MarshalAs(UnmanagedType.U1)] bool stipple)
+        public void RenderLine(PointF3D startPosition, PointF3D endPosition, Color color, float width, bool stipple)
         {
             // Two endpoints of three floats each.
             float[] vertices = new float[2 * 3];
@@ -266,7 +262,7 @@ namespace OpenGLCanvas3DLib
 		 * \param arrowTipSize Scale of the arrow tip.
 		 */
         public unsafe void RenderVector(PointF3D startPosition, PointF3D vector, Color color, float width,
-            [MarshalAs(UnmanagedType.U1)] bool bidirectional, float arrowTipSize)
+            bool bidirectional, float arrowTipSize)
         {
             // A zero vector has no direction to normalise and nothing to draw, so it returns
             // before the normalise step would divide by zero.
@@ -404,7 +400,7 @@ namespace OpenGLCanvas3DLib
          * backwards order (i.e. the normal of the quad will be reversed).
 		 */
         public void RenderXAlignedOrthoQuad(PointF3D position, float height, float depth,
-            Color color, [MarshalAs(UnmanagedType.U1)] bool reverseOrder)
+            Color color, bool reverseOrder)
         {
             float[] vertices;
 
@@ -454,7 +450,7 @@ namespace OpenGLCanvas3DLib
          * backwards order (i.e. the normal of the quad will be reversed).
 		 */
         public void RenderYAlignedOrthoQuad(PointF3D position, float width, float depth,
-            Color color, [MarshalAs(UnmanagedType.U1)] bool reverseOrder)
+            Color color, bool reverseOrder)
         {
             float[] vertices;
 
@@ -503,7 +499,7 @@ namespace OpenGLCanvas3DLib
          * backwards order (i.e. the normal of the quad will be reversed).
 		 */
         public void RenderZAlignedOrthoQuad(PointF3D position, float width, float height,
-            Color color, [MarshalAs(UnmanagedType.U1)] bool reverseOrder)
+            Color color, bool reverseOrder)
         {
             float[] vertices;
 
@@ -561,7 +557,7 @@ namespace OpenGLCanvas3DLib
 		 */
         public void RenderXAlignedGrid(PointF3D position, RectangleF3D box, float yLength,
             int yCuts, float zLength, int zCuts, Color color, float width,
-            [MarshalAs(UnmanagedType.U1)] bool omitCutsNearZero)
+            bool omitCutsNearZero)
         {
             if (yCuts > 0)
             {
@@ -617,7 +613,7 @@ namespace OpenGLCanvas3DLib
 		 */
         public void RenderYAlignedGrid(PointF3D position, RectangleF3D box, float xLength, int xCuts,
             float zLength, int zCuts, Color color, float width,
-            [MarshalAs(UnmanagedType.U1)] bool omitCutsNearZero)
+            bool omitCutsNearZero)
         {
             if (xCuts > 0)
             {
@@ -683,7 +679,7 @@ namespace OpenGLCanvas3DLib
 		 */
         public void RenderZAlignedGrid(PointF3D position, RectangleF3D box, float xLength, int xCuts,
             float yLength, int yCuts, Color color, float width,
-            [MarshalAs(UnmanagedType.U1)] bool omitCutsNearZero)
+            bool omitCutsNearZero)
         {
             if (xCuts > 0)
             {
@@ -768,8 +764,8 @@ namespace OpenGLCanvas3DLib
         public void RenderLabeledAxisLine(PointF3D lineStartPosition, float lineLength,
             PointF3D textAreaStartPosition, float textAreaLength, PointF3D direction,
             int cuts, Color lineColor, float lineWidth, Color textColor, Font textFont,
-            string axisName, Color axisNameColor, [MarshalAs(UnmanagedType.U1)] bool nameIsAtStart,
-            [MarshalAs(UnmanagedType.U1)] bool omitCutsNearZero, float labelValueMultiplier, string labelFormat)
+            string axisName, Color axisNameColor, bool nameIsAtStart,
+            bool omitCutsNearZero, float labelValueMultiplier, string labelFormat)
         {
             // The main line is always drawn. Labels and the axis name are drawn only when there is
             // at least one cut and labels are not hidden.
@@ -1116,7 +1112,7 @@ namespace OpenGLCanvas3DLib
 		 * \param renderAsMesh If true, render each triangle as a mesh rather than a solid.
 		 */
         public void RenderTriangles(float[] positions, uint[] indices, Color color,
-            [MarshalAs(UnmanagedType.U1)] bool renderAsMesh)
+            bool renderAsMesh)
         {
             // Empty positions or indices draw nothing and leave the GL state untouched.
             if (positions.Length == 0 || indices.Length == 0)
@@ -1274,7 +1270,7 @@ namespace OpenGLCanvas3DLib
 		 * surfaces.
 		 */
         public unsafe void RenderValuedTriangles(float[] positions, float[] values, uint[] indices,
-            [MarshalAs(UnmanagedType.U1)] bool forceOpacity, [MarshalAs(UnmanagedType.U1)] bool renderAsMesh)
+            bool forceOpacity, bool renderAsMesh)
         {
             if (positions.Length == 0 || indices.Length == 0)
             {
@@ -1513,7 +1509,7 @@ namespace OpenGLCanvas3DLib
         // Overrides of GLRenderingServiceBase --------------------------------
 
         [HandleProcessCorruptedStateExceptions]
-        protected sealed override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected sealed override void Dispose(bool disposing)
         {
             if (disposing)
             {

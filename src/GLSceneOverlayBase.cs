@@ -1,6 +1,5 @@
 using OpenGLCanvasBase;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 namespace OpenGLCanvas3DLib
 {
 	/// <summary>
@@ -13,11 +12,11 @@ namespace OpenGLCanvas3DLib
 		{
 			return default(RectangleF3D?);
 		}
-		protected GLSceneOverlayBase(IUserInteractive userInteraction, [MarshalAs(UnmanagedType.U1)] bool autoRefresh) : base(userInteraction, autoRefresh)
+		protected GLSceneOverlayBase(IUserInteractive userInteraction, bool autoRefresh) : base(userInteraction, autoRefresh)
 		{
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			// Destroy is called here and again by the base Dispose, so it must tolerate running
 			// twice.

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 namespace OpenGLCanvas3DLib
 {
@@ -15,7 +14,7 @@ namespace OpenGLCanvas3DLib
 		private MouseEventHandler m_onMouseUpPrivateHandler;
 		private MouseEventHandler m_onMouseMovePrivateHandler;
 		private MouseEventHandler m_onMouseClickPrivateHandler;
-		protected GLScreenOverlayBase(IUserInteractive userInteraction, [MarshalAs(UnmanagedType.U1)] bool autoRefresh) : base(userInteraction, autoRefresh)
+		protected GLScreenOverlayBase(IUserInteractive userInteraction, bool autoRefresh) : base(userInteraction, autoRefresh)
 		{
 			// Creates the handler delegates once so the same instances can be added and removed
 			// later.
@@ -116,7 +115,7 @@ namespace OpenGLCanvas3DLib
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected override void Dispose(bool disposing)
 		{
 			// Destroy runs before the handlers are detached and again inside the base Dispose, so
 			// it must be repeatable.

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 namespace OpenGLCanvasBase
 {
@@ -78,7 +77,7 @@ namespace OpenGLCanvasBase
 			});
 		}
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{

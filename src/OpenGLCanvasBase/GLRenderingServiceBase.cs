@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 namespace OpenGLCanvasBase
 {
 	/// <summary>
@@ -76,7 +75,7 @@ namespace OpenGLCanvasBase
 		/// Destroy runs through the context only when disposing; the finalizer path touches no GL.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
