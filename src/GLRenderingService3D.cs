@@ -79,7 +79,7 @@ namespace OpenGLCanvas3DLib
         /*! \brief Set the current color scale object. The color scale is a texture object
 		 * in OpenGL, so we need to activate it.
 		 */
-        public unsafe void SetCurrentColorScale(uint texture, int numColors)
+        public void SetCurrentColorScale(uint texture, int numColors)
         {
             // Passing the scale's colour count lets the shader map a value to one of the discrete
             // entries in the 1D texture.
@@ -87,7 +87,7 @@ namespace OpenGLCanvas3DLib
             m_shader.SetUniformInt(GLShaderDefs.NumColorsUniform, numColors);
         }
 
-        public unsafe void SetColorScaleMinMax(float minValue, float maxValue)
+        public void SetColorScaleMinMax(float minValue, float maxValue)
         {
             // Values are mapped into the scale between these bounds; they stay in effect for every
             // valued draw until they are set again.
@@ -99,7 +99,7 @@ namespace OpenGLCanvas3DLib
         /// These values stay the same for the whole frame, so they are set once rather than for
         /// each item.
         /// </summary>
-        public unsafe void SetInvariantRenderingParams(bool isOrtho, PointF3D origin, int windowHeight)
+        public void SetInvariantRenderingParams(bool isOrtho, PointF3D origin, int windowHeight)
         {
             m_shader.SetUniformBool(GLShaderDefs.IsOrthoUniform, isOrtho);
             m_shader.SetUniformVector3f(GLShaderDefs.OriginUniform, origin.X, origin.Y, origin.Z);
@@ -261,7 +261,7 @@ namespace OpenGLCanvas3DLib
 		 *
 		 * \param arrowTipSize Scale of the arrow tip.
 		 */
-        public unsafe void RenderVector(PointF3D startPosition, PointF3D vector, Color color, float width,
+        public void RenderVector(PointF3D startPosition, PointF3D vector, Color color, float width,
             bool bidirectional, float arrowTipSize)
         {
             // A zero vector has no direction to normalise and nothing to draw, so it returns
@@ -350,7 +350,7 @@ namespace OpenGLCanvas3DLib
             }
         }
 
-        public unsafe void RenderInvariantCross(PointF3D position, float size, float width, Color color)
+        public void RenderInvariantCross(PointF3D position, float size, float width, Color color)
         {
             // Three unit segments along X, Y and Z, each centred on the origin, which the uniforms
             // below move to the position and scale by size.
@@ -1054,7 +1054,7 @@ namespace OpenGLCanvas3DLib
          *
          * \note Color comes from the currently active color scale.
 		 */
-        public unsafe void RenderValuedPointCloud(float[] positions, float[] values, float pointSize)
+        public void RenderValuedPointCloud(float[] positions, float[] values, float pointSize)
         {
             if (positions != null)
             {
@@ -1164,7 +1164,7 @@ namespace OpenGLCanvas3DLib
 		 * and positions will be indexed with 'the first group of indices' using textures[0],
 		 * and the second group of indices with textures[1].
 		 */
-        public unsafe void RenderTexturedTriangles(float[] positions, float[] texCoords,
+        public void RenderTexturedTriangles(float[] positions, float[] texCoords,
             uint[][] indexGroups, uint[] textures)
         {
             if (positions.Length == 0)
@@ -1269,7 +1269,7 @@ namespace OpenGLCanvas3DLib
 		 * \param renderAsMesh Render the triangles as a mesh rather than separate
 		 * surfaces.
 		 */
-        public unsafe void RenderValuedTriangles(float[] positions, float[] values, uint[] indices,
+        public void RenderValuedTriangles(float[] positions, float[] values, uint[] indices,
             bool forceOpacity, bool renderAsMesh)
         {
             if (positions.Length == 0 || indices.Length == 0)
@@ -1338,7 +1338,7 @@ namespace OpenGLCanvas3DLib
 		 * and positions will be indexed with 'the first group of indices' using textures[0],
 		 * and the second group of indices with textures[1].
 		 */
-        public unsafe void RenderTexturedAndValuedTriangles(float[] positions,
+        public void RenderTexturedAndValuedTriangles(float[] positions,
             float[] texCoords, float[] values, uint[][] indexGroups, uint[] textures)
         {
             if (positions.Length == 0)
@@ -1432,7 +1432,7 @@ namespace OpenGLCanvas3DLib
 
         // protected member functions -----------------------------------------
 
-        protected sealed override unsafe void Init()
+        protected sealed override void Init()
         {
             // Back faces are culled by default, and individual renderers switch this off only for
             // the length of their own draw.
@@ -1491,7 +1491,7 @@ namespace OpenGLCanvas3DLib
                 );
         }
 
-        private unsafe void SetInvertColorsUniform()
+        private void SetInvertColorsUniform()
         {
             // This is called through RunBlocking from InvertColors, so it runs on the GL thread.
             m_shader.SetUniformBool(GLShaderDefs.InvertColorUniform, m_invertColors);
