@@ -44,14 +44,12 @@ namespace OpenGLCanvas3DLib
 		{
 			get
 			{
-				Color result;
 				Color backgroundColor = base.BackgroundColor;
 				if (this.RenderingService != null && this.RenderingService.InvertColors)
 				{
 					// With inverted colours each channel, alpha included, is flipped; an opaque
 					// white background becomes fully transparent black.
-					result = Color.FromArgb(255 - backgroundColor.A, 255 - backgroundColor.R, 255 - backgroundColor.G, 255 - backgroundColor.B);
-					return result;
+					return Color.FromArgb(255 - backgroundColor.A, 255 - backgroundColor.R, 255 - backgroundColor.G, 255 - backgroundColor.B);
 				}
 				return backgroundColor;
 			}
@@ -75,7 +73,7 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				if ((double)value != (double)this.m_rotationX)
+				if (value != this.m_rotationX)
 				{
 					this.SetRotationParams(value, this.m_rotationY);
 				}
@@ -89,7 +87,7 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				if ((double)value != (double)this.m_rotationY)
+				if (value != this.m_rotationY)
 				{
 					this.SetRotationParams(this.m_rotationX, value);
 				}
@@ -103,7 +101,7 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				if ((double)value != (double)this.m_translationX)
+				if (value != this.m_translationX)
 				{
 					this.SetTranslationParams(value, this.m_translationY, this.m_zoom);
 				}
@@ -117,7 +115,7 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				if ((double)value != (double)this.m_translationY)
+				if (value != this.m_translationY)
 				{
 					this.SetTranslationParams(this.m_translationX, value, this.m_zoom);
 				}
@@ -131,7 +129,7 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				if ((double)value != (double)this.m_zoom)
+				if (value != this.m_zoom)
 				{
 					this.SetTranslationParams(this.m_translationX, this.m_translationY, value);
 				}
@@ -152,13 +150,12 @@ namespace OpenGLCanvas3DLib
 			}
 			set
 			{
-				float x = value.X;
 				// The displacement matrix is rebuilt only when a coordinate really changes; it
 				// moves the origin to zero.
-				if ((double)x != (double)this.m_origin.X || (double)value.Y != (double)this.m_origin.Y || (double)value.Z != (double)this.m_origin.Z)
+				if (value.X != this.m_origin.X || value.Y != this.m_origin.Y || value.Z != this.m_origin.Z)
 				{
 					this.m_origin = value;
-					this.m_originDisplacementMatrix.LoadTranslation(-x, -value.Y, -value.Z);
+					this.m_originDisplacementMatrix.LoadTranslation(-value.X, -value.Y, -value.Z);
 				}
 			}
 		}
@@ -219,7 +216,7 @@ namespace OpenGLCanvas3DLib
 		}
 		public GLNativeWindow3D(Control parent) : base(parent)
 		{
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				base.BackgroundColor = GLNativeWindow3D.DefaultBackgroundColor;
@@ -229,21 +226,17 @@ namespace OpenGLCanvas3DLib
 				// Each matrix is created with the previous one passed in, building the chain
 				// origin, static rotation, dynamic rotation, translation, scene projection. The
 				// screen projection matrix stands alone.
-				ManagedMatrix managedMatrix = new ManagedMatrix(4);
-				this.m_originDisplacementMatrix = managedMatrix;
-				ManagedMatrix managedMatrix2 = new ManagedMatrix(4, managedMatrix);
-				this.m_staticRotationMatrix = managedMatrix2;
-				ManagedMatrix managedMatrix3 = new ManagedMatrix(4, managedMatrix2);
-				this.m_dynamicRotationMatrix = managedMatrix3;
-				ManagedMatrix managedMatrix4 = new ManagedMatrix(4, managedMatrix3);
-				this.m_translationMatrix = managedMatrix4;
-				this.m_sceneProjectionMatrix = new ManagedMatrix(4, managedMatrix4);
+				this.m_originDisplacementMatrix = new ManagedMatrix(4);
+				this.m_staticRotationMatrix = new ManagedMatrix(4, this.m_originDisplacementMatrix);
+				this.m_dynamicRotationMatrix = new ManagedMatrix(4, this.m_staticRotationMatrix);
+				this.m_translationMatrix = new ManagedMatrix(4, this.m_dynamicRotationMatrix);
+				this.m_sceneProjectionMatrix = new ManagedMatrix(4, this.m_translationMatrix);
 				this.m_screenProjectionMatrix = new ManagedMatrix(4);
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -310,8 +303,7 @@ namespace OpenGLCanvas3DLib
 		}
 		public void RecomputeBoundingBox()
 		{
-			RectangleF3D rectangleF3D = this.CalculateBoundingBox();
-			this.m_bb = rectangleF3D;
+			this.m_bb = this.CalculateBoundingBox();
 			PointF3D size = new PointF3D(this.m_bb.SizeX, this.m_bb.SizeY, this.m_bb.SizeZ);
 			// The distance is 1.5 times the box diagonal, with a minimum of 1. A 2 by 2 by 1 box
 			// has diagonal 3, which gives 4.5.
@@ -324,18 +316,18 @@ namespace OpenGLCanvas3DLib
 			{
 				try
 				{
-					foreach (GLSceneOverlayBase current in this.m_sceneOverlays)
+					foreach (GLSceneOverlayBase overlay in this.m_sceneOverlays)
 					{
-						if (current != null)
+						if (overlay != null)
 						{
-							current.Dispose();
+							overlay.Dispose();
 						}
 					}
-					foreach (GLScreenOverlayBase current2 in this.m_screenOverlays)
+					foreach (GLScreenOverlayBase overlay in this.m_screenOverlays)
 					{
-						if (current2 != null)
+						if (overlay != null)
 						{
-							current2.Dispose();
+							overlay.Dispose();
 						}
 					}
 				}
@@ -358,15 +350,14 @@ namespace OpenGLCanvas3DLib
 		protected RectangleF3D CalculateBoundingBox()
 		{
 			List<RectangleF3D> list = new List<RectangleF3D>();
-			foreach (GLSceneOverlayBase current in this.m_sceneOverlays)
+			foreach (GLSceneOverlayBase overlay in this.m_sceneOverlays)
 			{
-				if (current.Visible)
+				if (overlay.Visible)
 				{
-					RectangleF3D? rectangleF3D = current.CalculateBoundingBox();
-					if (rectangleF3D.HasValue)
+					RectangleF3D? box = overlay.CalculateBoundingBox();
+					if (box.HasValue)
 					{
-						RectangleF3D value = rectangleF3D.Value;
-						list.Add(value);
+						list.Add(box.Value);
 					}
 				}
 			}
@@ -374,33 +365,22 @@ namespace OpenGLCanvas3DLib
 			// used.
 			if (list.Count == 0)
 			{
-				RectangleF3D result;
 				if (this.m_expandBB)
 				{
-					result = this.m_bb;
+					return this.m_bb;
 				}
-				else
-				{
-					result = default(RectangleF3D);
-				}
-				return result;
+				return default(RectangleF3D);
 			}
 			RectangleF3D combined = list[0];
 			for (int i = 1; i < list.Count; i++)
 			{
-				RectangleF3D other = list[i];
-				combined = combined.Combine(other);
+				combined = combined.Combine(list[i]);
 			}
-			RectangleF3D result2;
 			if (this.m_expandBB && this.m_bb != default(RectangleF3D))
 			{
-				result2 = this.m_bb.Combine(combined);
+				return this.m_bb.Combine(combined);
 			}
-			else
-			{
-				result2 = combined;
-			}
-			return result2;
+			return combined;
 		}
 		/// <summary>
 		/// The frame: the scene overlays under the scene projection with the depth test on, then the
@@ -433,16 +413,16 @@ namespace OpenGLCanvas3DLib
 			this.m_sceneProjectionMatrix.ApplyToGL();
 			renderingService.SetInvariantRenderingParams(this.m_ortho, this.m_origin, canvasSize.Height);
 			renderingService.EnableDepthTest();
-			foreach (GLSceneOverlayBase current in this.m_sceneOverlays)
+			foreach (GLSceneOverlayBase overlay in this.m_sceneOverlays)
 			{
-				current.Render();
+				overlay.Render();
 			}
 			renderingService.DisableDepthTest();
 			this.m_screenProjectionMatrix.LoadOrthographic(0f, canvasSize.Width, canvasSize.Height, 0f, -1f, 1f);
 			this.m_screenProjectionMatrix.ApplyToGL();
-			foreach (GLScreenOverlayBase current2 in this.m_screenOverlays)
+			foreach (GLScreenOverlayBase overlay in this.m_screenOverlays)
 			{
-				current2.Render();
+				overlay.Render();
 			}
 		}
 		private void SetRotationParams(float rotationX, float rotationY)
