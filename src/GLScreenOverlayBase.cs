@@ -18,18 +18,18 @@ namespace OpenGLCanvas3DLib
 		{
 			// Creates the handler delegates once so the same instances can be added and removed
 			// later.
-			bool flag = false;
+			bool constructed = false;
 			try
 			{
 				this.m_onMouseDownPrivateHandler = new MouseEventHandler(this.OnMouseDownPrivate);
 				this.m_onMouseUpPrivateHandler = new MouseEventHandler(this.OnMouseUpPrivate);
 				this.m_onMouseMovePrivateHandler = new MouseEventHandler(this.OnMouseMovePrivate);
 				this.m_onMouseClickPrivateHandler = new MouseEventHandler(this.OnMouseClickPrivate);
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -41,10 +41,8 @@ namespace OpenGLCanvas3DLib
 		/// </summary>
 		protected Point ClampPointCoordsToWindow(Point pt, int offset)
 		{
-			Point result;
 			Size canvasSize = base.UserInteractive.CanvasSize;
-			result = new Point(Math.Min(Math.Max(pt.X, offset), canvasSize.Width - offset), Math.Min(Math.Max(pt.Y, offset), canvasSize.Height - offset));
-			return result;
+			return new Point(Math.Min(Math.Max(pt.X, offset), canvasSize.Width - offset), Math.Min(Math.Max(pt.Y, offset), canvasSize.Height - offset));
 		}
 		protected virtual void OnMouseDown(object sender, MouseEventArgs e)
 		{
