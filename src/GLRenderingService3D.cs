@@ -136,12 +136,11 @@ namespace OpenGLCanvas3DLib
         {
             // The bounds are strict, so a point lying exactly on a clip plane (NDC coordinate of
             // exactly ±1) counts as not visible.
-            var ret =
+            return
                 TransformPointToNDC(point) is var p && 
                 p.X > -1.0f && p.X < +1.0f && 
                 p.Y > -1.0f && p.Y < +1.0f && 
                 p.Z > -1.0f && p.Z < +1.0f;
-            return ret;
         }
 
         /*! \brief Enable the depth test. Normally this is not something that client code
@@ -182,8 +181,7 @@ namespace OpenGLCanvas3DLib
         {
             // Shorter overloads default to a BottomLeft anchor, zero offset and a drawn
             // background.
-            var offset = new SizeF(0, 0);
-            RenderText(position, color, font, text, TextAnchorType.BottomLeft, offset, true);
+            RenderText(position, color, font, text, TextAnchorType.BottomLeft, new SizeF(0, 0), true);
         }
 
         public void RenderText(PointF3D position, Color color, Font font, string text, SizeF offset)
@@ -193,14 +191,12 @@ namespace OpenGLCanvas3DLib
 
         public void RenderText(PointF3D position, Color color, Font font, string text, TextAnchorType anchor)
         {
-            var offset = new SizeF(0, 0);
-            RenderText(position, color, font, text, anchor, offset, true);
+            RenderText(position, color, font, text, anchor, new SizeF(0, 0), true);
         }
 
         public void RenderText(PointF3D position, Color color, Font font, string text, TextAnchorType anchor, bool drawBackround)
         {
-            var offset = new SizeF(0, 0);
-            RenderText(position, color, font, text, anchor, offset, drawBackround);
+            RenderText(position, color, font, text, anchor, new SizeF(0, 0), drawBackround);
         }
 
         public void RenderLine(PointF3D startPosition, PointF3D endPosition, Color color, float width, bool stipple)
@@ -272,14 +268,14 @@ namespace OpenGLCanvas3DLib
             }
 
             PointF3D endPosition = startPosition + vector;
-            PointF3D startPosition2;
+            PointF3D lineStart;
 
             // Bidirectional lines run from start − vector to start + vector, so they are twice as
             // long and centred on startPosition.
-            if (bidirectional) { startPosition2 = startPosition - vector; }
-            else { startPosition2 = startPosition; }
+            if (bidirectional) { lineStart = startPosition - vector; }
+            else { lineStart = startPosition; }
 
-            RenderLine(startPosition2, endPosition, color, width, false);
+            RenderLine(lineStart, endPosition, color, width, false);
 
             if (!bidirectional)
             {
@@ -306,7 +302,7 @@ namespace OpenGLCanvas3DLib
                 // the axis. Before scaling, the tip is therefore three times as long as its
                 // half-width.
                 var t = direction * 3;
-                PointF3D d1 = new PointF3D();
+                PointF3D d1;
                 // The helper vector is chosen so that it is never nearly parallel to the
                 // direction. Both candidates dot to zero with it: (-z,0,x)·(x,y,z) = 0 and
                 // (0,-z,y)·(x,y,z) = 0. When |x| ≤ 0.2, y and z together have length at least
@@ -564,11 +560,11 @@ namespace OpenGLCanvas3DLib
                 // The loop runs i from 0 to yCuts inclusive, so yCuts + 1 lines are drawn,
                 // including both edges of the box. For example, box.Y = 0, SizeY = 10 and yCuts =
                 // 5 give lines at 0, 2, 4, 6, 8 and 10.
-                float dy = (float)box.SizeY / yCuts;
+                float dy = box.SizeY / yCuts;
 
                 for (int i = 0; i <= yCuts; ++i)
                 {
-                    float y = (float)box.Y + i * dy;
+                    float y = box.Y + i * dy;
                     // The omission region is measured from zero, not from box.Y. With yLength =
                     // 10, any line with |y| ≤ 1 is skipped, so in the example above only y = 0 is
                     // dropped.
@@ -576,9 +572,7 @@ namespace OpenGLCanvas3DLib
                     (!omitCutsNearZero ||
                      !(y >= -0.1f * yLength && y <= +0.1f * yLength))
                     {
-                        // The sum is computed in double and then narrowed back to float for
-                        // PointF3D.
-                        var end = new PointF3D(position.X, y, (float)((double)position.Z + zLength));
+                        var end = new PointF3D(position.X, y, position.Z + zLength);
                         var start = new PointF3D(position.X, y, position.Z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -589,16 +583,16 @@ namespace OpenGLCanvas3DLib
             {
                 // This works the same way as the Y cuts: zCuts + 1 lines, spread over box.SizeZ
                 // and starting at box.Z.
-                float dz = (float)box.SizeZ / zCuts;
+                float dz = box.SizeZ / zCuts;
 
                 for (int i = 0; i <= zCuts; ++i)
                 {
-                    float z = (float)box.Z + i * dz;
+                    float z = box.Z + i * dz;
                     if
                     (!omitCutsNearZero ||
                      !(z >= -0.1f * zLength && z <= +0.1f * zLength))
                     {
-                        var end = new PointF3D(position.X, (float)((double)position.Y + yLength), z);
+                        var end = new PointF3D(position.X, position.Y + yLength, z);
                         var start = new PointF3D(position.X, position.Y, z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -619,16 +613,16 @@ namespace OpenGLCanvas3DLib
             {
                 // This works like the X-aligned grid, with X in place of Y: xCuts + 1 lines from
                 // box.X, each spanning zLength.
-                float dx = (float)box.SizeX / xCuts;
+                float dx = box.SizeX / xCuts;
 
                 for (int i = 0; i <= xCuts; ++i)
                 {
-                    float x = (float)box.X + i * dx;
+                    float x = box.X + i * dx;
                     if
                     (!omitCutsNearZero ||
                      !(x >= -0.1f * xLength && x <= +0.1f * xLength))
                     {
-                        PointF3D end = new PointF3D(x, position.Y, (float)((double)position.Z + zLength));
+                        PointF3D end = new PointF3D(x, position.Y, position.Z + zLength);
                         PointF3D start = new PointF3D(x, position.Y, position.Z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -637,16 +631,16 @@ namespace OpenGLCanvas3DLib
 
             if (zCuts > 0)
             {
-                float dz = (float)box.SizeZ / zCuts;
+                float dz = box.SizeZ / zCuts;
 
                 for (int i = 0; i <= zCuts; ++i)
                 {
-                    float z = (float)box.Z + i * dz;
+                    float z = box.Z + i * dz;
                     if
                     (!omitCutsNearZero ||
                      !(z >= -0.1f * zLength && z <= +0.1f * zLength))
                     {
-                        PointF3D end = new PointF3D((float)((double)position.X + xLength), position.Y, z);
+                        PointF3D end = new PointF3D(position.X + xLength, position.Y, z);
                         PointF3D start = new PointF3D(position.X, position.Y, z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -685,16 +679,16 @@ namespace OpenGLCanvas3DLib
             {
                 // This works like the X-aligned grid, in the x-y plane: xCuts + 1 lines from
                 // box.X, each spanning yLength.
-                float dx = (float)box.SizeX / xCuts;
+                float dx = box.SizeX / xCuts;
 
                 for (int i = 0; i <= xCuts; ++i)
                 {
-                    float x = (float)box.X + i * dx;
+                    float x = box.X + i * dx;
                     if
                     (!omitCutsNearZero ||
                      !(x >= -0.1f * xLength && x <= +0.1f * xLength))
                     {
-                        PointF3D end = new PointF3D(x, (float)((double)position.Y + yLength), position.Z);
+                        PointF3D end = new PointF3D(x, position.Y + yLength, position.Z);
                         PointF3D start = new PointF3D(x, position.Y, position.Z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -703,16 +697,16 @@ namespace OpenGLCanvas3DLib
 
             if (yCuts > 0)
             {
-                float dy = (float)box.SizeY / yCuts;
+                float dy = box.SizeY / yCuts;
 
                 for (int i = 0; i <= yCuts; ++i)
                 {
-                    float y = (float)box.Y + i * dy;
+                    float y = box.Y + i * dy;
                     if
                     (!omitCutsNearZero ||
                      !(y >= -0.1f * yLength && y <= +0.1f * yLength))
                     {
-                        PointF3D end = new PointF3D((float)((double)position.X + xLength), y, position.Z);
+                        PointF3D end = new PointF3D(position.X + xLength, y, position.Z);
                         PointF3D start = new PointF3D(position.X, y, position.Z);
                         RenderLine(start, end, color, width, true);
                     }
@@ -777,7 +771,7 @@ namespace OpenGLCanvas3DLib
             {
                 // Labels are spread over the text area rather than along the line, giving cuts + 1
                 // labels that include both ends.
-                float labelStep = (float)textAreaLength / cuts;
+                float labelStep = textAreaLength / cuts;
                 // The omission limit comes from lineLength, not textAreaLength. For example,
                 // lineLength = 5 gives a limit of 0.5.
                 float limit = lineLength * 0.1f;
@@ -856,16 +850,16 @@ namespace OpenGLCanvas3DLib
 
             for (int i = 0; i < longitudeResolution; ++i)
             {
-                double longitude1 = (double)i * longitudeRadIncrement + longitudeRadOffset;
+                double longitude1 = i * longitudeRadIncrement + longitudeRadOffset;
                 // The last column uses exactly 2π instead of an accumulated product, so the seam
                 // meets the first column without a rounding gap.
-                double longitude2 = (i + 1 == longitudeResolution) ? 2.0 * Math.PI : (double)(i + 1) * longitudeRadIncrement + longitudeRadOffset;
+                double longitude2 = (i + 1 == longitudeResolution) ? 2.0 * Math.PI : (i + 1) * longitudeRadIncrement + longitudeRadOffset;
 
                 for (int j = 0; j < latitudeResolution; ++j)
                 {
-                    double latitude1 = (double)j * latitudeRadIncrement + latitudeRadOffset;
+                    double latitude1 = j * latitudeRadIncrement + latitudeRadOffset;
                     // Likewise, the last row ends exactly at π so that the bottom pole closes.
-                    double latitude2 = (j + 1 == latitudeResolution) ? Math.PI : (double)(j + 1) * latitudeRadIncrement + latitudeRadOffset;
+                    double latitude2 = (j + 1 == latitudeResolution) ? Math.PI : (j + 1) * latitudeRadIncrement + latitudeRadOffset;
                     
                     var p0 = GetSpherePoint(center, radius, (float)longitude1, (float)latitude1);
                     var p1 = GetSpherePoint(center, radius, (float)longitude1, (float)latitude2);
@@ -991,7 +985,7 @@ namespace OpenGLCanvas3DLib
                 vertices[offset - 2 * 3 + 4] = P2T.Y;
                 vertices[offset - 2 * 3 + 5] = P2T.Z;
 
-                rads = (float)(incrementAngle + rads);
+                rads = incrementAngle + rads;
             }
 
             NativeMethods.glColor4f(color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f);
@@ -1471,23 +1465,19 @@ namespace OpenGLCanvas3DLib
 
         private static PointF3D GetSpherePoint(PointF3D center, float radius, float longitude, float latitude)
         {
-            double a = longitude;
-            double b = latitude;
-            var result = new PointF3D(
-                (float)(Math.Sin(b) * Math.Cos(a) * radius + center.X),
-                (float)(Math.Cos(b) * radius + center.Y),
-                (float)(Math.Sin(b) * Math.Sin(a) * radius + center.Z)
+            return new PointF3D(
+                (float)(Math.Sin(latitude) * Math.Cos(longitude) * radius + center.X),
+                (float)(Math.Cos(latitude) * radius + center.Y),
+                (float)(Math.Sin(latitude) * Math.Sin(longitude) * radius + center.Z)
                 );
-            return result;
         }
 
         private static PointF3D GetCylinderCapPoint(float radius, float angle, float yPosition)
         {
-            double c = angle;
             return new PointF3D(
-                (float)Math.Cos(c) * radius,
+                (float)Math.Cos(angle) * radius,
                 yPosition,
-                (float)Math.Sin(c) * radius
+                (float)Math.Sin(angle) * radius
                 );
         }
 
