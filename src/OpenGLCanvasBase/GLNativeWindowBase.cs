@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 namespace OpenGLCanvasBase
 {
@@ -76,7 +75,6 @@ namespace OpenGLCanvasBase
 				this.m_glrc.SwapBuffers();
 			});
 		}
-		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)

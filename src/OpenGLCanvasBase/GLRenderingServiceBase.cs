@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.ExceptionServices;
 namespace OpenGLCanvasBase
 {
 	/// <summary>
@@ -74,7 +73,6 @@ namespace OpenGLCanvasBase
 		/// <summary>
 		/// Destroy runs through the context only when disposing; the finalizer path touches no GL.
 		/// </summary>
-		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
